@@ -13,10 +13,10 @@ namespace Agent.Plugins.Icmp.Tests;
 /// </summary>
 public class PluginTaskStrategyTests
 {
-    private static Task<IDictionary<string, object>> Run(Dictionary<string, object> variables)
+    private static async Task<IDictionary<string, object>> Run(Dictionary<string, object> variables)
     {
-        var agentServices = new ServiceCollection().AddLogging().BuildServiceProvider();
-        return Program.RunTask(new PluginTaskBootstrap(), agentServices, variables, CancellationToken.None);
+        await using var agentServices = new ServiceCollection().AddLogging().BuildServiceProvider();
+        return await Program.RunTask(new PluginTaskBootstrap(), agentServices, variables, CancellationToken.None);
     }
 
     private static (string Name, string[] Labels, string Value) ParseLine(string line)
