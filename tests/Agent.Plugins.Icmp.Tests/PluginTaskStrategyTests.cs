@@ -55,7 +55,7 @@ public class PluginTaskStrategyTests
         {
             exitCode = await Program.Main(new[]
             {
-                """{"target":"127.0.0.1","packetCount":1,"packetInterval":0,"customFields":{"env":"lab","owner":null,"configItemId":"x"},"configItemId":42}"""
+                """{"target":"127.0.0.1","packetCount":1,"packetInterval":0,"customFields":{"Target":"other","env":"lab","owner":null,"configItemId":"x"},"configItemId":42}"""
             });
         }
         finally

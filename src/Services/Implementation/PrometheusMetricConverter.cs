@@ -23,8 +23,8 @@ public class PrometheusMetricConverter : IPrometheusMetricConverter
     
     private static string ConvertMetric(PrometheusMetric metric)
     {
-        // ToDictionary throws on a duplicate label name, for example a custom field named
-        // "Target".
-        return Prometheus.Metric(metric.Name, metric.Sample, metric.Labels.ToDictionary(l => l.Name, l => l.Value), metric.TimeStamp);
+        // On a duplicate label name the first one is kept, so a custom field named "Target" does not
+        // replace the built-in label.
+        return Prometheus.Metric(metric.Name, metric.Sample, metric.Labels.DistinctBy(l => l.Name).ToDictionary(l => l.Name, l => l.Value), metric.TimeStamp);
     }
 }
