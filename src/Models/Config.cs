@@ -1,3 +1,5 @@
+using Agent.Plugins.Icmp.Configuration;
+
 namespace Agent.Plugins.Icmp.Models;
 
 /// <summary>
@@ -8,13 +10,13 @@ public class Config
 {
     public string Target { get; set; } = string.Empty;
 
-    public int PacketCount { get; set; } = 4;
+    public int PacketCount { get; set; } = AppConstants.DefaultRequestNumber;
 
-    public int PacketSize { get; set; } = 32;
+    public int PacketSize { get; set; } = AppConstants.DefaultPacketSize;
 
-    public int PacketInterval { get; set; } = 1000;
+    public int PacketInterval { get; set; } = AppConstants.DefaultPacketIntervalTimeout;
 
-    public int ReplyTimeout { get; set; } = 4000;
+    public int ReplyTimeout { get; set; } = AppConstants.DefaultReplyWaitTimeout;
 
     public long? ConfigItemId { get; set; }
 
