@@ -1,4 +1,5 @@
 using System.Net.NetworkInformation;
+using Agent.Plugins.Icmp.Configuration;
 using Agent.Plugins.Icmp.Extensions;
 using Agent.Plugins.Icmp.Models;
 using Agent.Plugins.Icmp.Services;
@@ -184,7 +185,7 @@ public class PluginTaskStrategy : IPluginTaskStrategy
     private static PrometheusMetric CreatePingCheckMetric(string targetHost, IEnumerable<PingResultModel> pingResults) =>
         new()
         {
-            Name = "icmp_ping_result",
+            Name = AppConstants.MetricNames.Check,
             Sample = pingResults.Any(r => r.Reply?.Status == IPStatus.Success) ? 1 : 0,
             TimeStamp = DateTimeOffset.Now,
             Labels = new List<PrometheusLabel>
@@ -211,7 +212,7 @@ public class PluginTaskStrategy : IPluginTaskStrategy
         
         return new PrometheusMetric
         {
-            Name = "icmp_ping_loss",
+            Name = AppConstants.MetricNames.LossPercent,
             Sample = pingResultsLossPercent,
             TimeStamp = DateTimeOffset.Now,
             Labels = new List<PrometheusLabel>
@@ -238,7 +239,7 @@ public class PluginTaskStrategy : IPluginTaskStrategy
         
         return new PrometheusMetric
         {
-            Name = "icmp_ping_min",
+            Name = AppConstants.MetricNames.MinTime,
             Sample = pingResultsMin,
             TimeStamp = DateTimeOffset.Now,
             Labels = new List<PrometheusLabel>
@@ -263,7 +264,7 @@ public class PluginTaskStrategy : IPluginTaskStrategy
         
         return new PrometheusMetric
         {
-            Name = "icmp_ping_max",
+            Name = AppConstants.MetricNames.MaxTime,
             Sample = pingResultsMax,
             TimeStamp = DateTimeOffset.Now,
             Labels = new List<PrometheusLabel>
@@ -288,7 +289,7 @@ public class PluginTaskStrategy : IPluginTaskStrategy
         
         return new PrometheusMetric
         {
-            Name = "icmp_ping_avg",
+            Name = AppConstants.MetricNames.AvgTime,
             Sample = pingResultsAvg,
             TimeStamp = DateTimeOffset.Now,
             Labels = new List<PrometheusLabel>
@@ -307,7 +308,7 @@ public class PluginTaskStrategy : IPluginTaskStrategy
     /// </summary>
     private static void AddConfigItemLabel(long configItemId, in ICollection<PrometheusLabel> labelsToCollect)
     {
-        var existingLabel = labelsToCollect.FirstOrDefault(l => l.Name == "configItemId");
+        var existingLabel = labelsToCollect.FirstOrDefault(l => l.Name == AppConstants.MetricLabels.ConfigItemLabelName);
 
         if (existingLabel != null)
         {
@@ -317,7 +318,7 @@ public class PluginTaskStrategy : IPluginTaskStrategy
         
         var label = new PrometheusLabel
         {
-            Name = "configItemId",
+            Name = AppConstants.MetricLabels.ConfigItemLabelName,
             Value = configItemId.ToString()
         };
         
