@@ -90,12 +90,10 @@ public class PluginTaskStrategy : IPluginTaskStrategy
 
         var strPrometheusMetrics = _prometheusMetricConverter.ConvertToStrings(metrics);
 
-        var result = new Dictionary<string, dynamic>
+        return new Dictionary<string, dynamic>
         {
             [ReturnResultName] = strPrometheusMetrics.ToArray()
         };
-
-        return result;
     }
 
     private async Task<List<PingResultModel>> Ping(Config config, CancellationToken cancellationToken)

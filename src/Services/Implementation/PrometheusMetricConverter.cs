@@ -14,8 +14,7 @@ public class PrometheusMetricConverter : IPrometheusMetricConverter
         
         foreach (var metric in metrics)
         {
-            var str = ConvertMetric(metric);
-            result.Add(str);
+            result.Add(ConvertMetric(metric));
         }
 
         return result;
